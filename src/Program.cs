@@ -55,7 +55,7 @@ namespace ConnectivityCheck
             }
             else
             {
-                string fileName = Directory.GetCurrentDirectory() + "\\ConnectivityCheck.xls";
+                string fileName = Path.Combine(Directory.GetCurrentDirectory(), "ConnectivityCheck.xls");
                 string currentDay = System.DateTime.Now.ToString("dd-MM-yyyy");
                 // Colons cannot appear in folder names, so the time uses dots. At 14:05:09 this
                 // gives "14.05.09 PM".
@@ -63,7 +63,7 @@ namespace ConnectivityCheck
                 DirectoryInfo folder = Directory.CreateDirectory(currentDay);
                 // Both folders are relative to the current directory. They are where the
                 // time-stamped copy is saved at the end.
-                DirectoryInfo subFolder = Directory.CreateDirectory(currentDay + "\\" + currentTime);
+                DirectoryInfo subFolder = Directory.CreateDirectory(Path.Combine(currentDay, currentTime));
 
                 Excel.Application oXL = new Excel.Application();
                 oXL.Visible = true;
@@ -76,7 +76,7 @@ namespace ConnectivityCheck
 
                 // This is the row counter, despite its name. Row 1 holds headers, so rows start at
                 // 2.
-                int columnNumber = 1;
+                int columnNumber = 2;
                 object line = 2;
                 // This stays 2, so the loop keeps testing column 2 (the type). The first row with
                 // an empty type ends the run.
@@ -165,13 +165,13 @@ namespace ConnectivityCheck
                     }
 
                     // The copy goes into the date and time folders created above.
-                    oWB.SaveAs(Directory.GetCurrentDirectory() + "\\" + currentDay + "\\" + currentTime + "\\ConnectivityCheck.xls", Excel.XlFileFormat.xlWorkbookNormal, null, null, null, null, Excel.XlSaveAsAccessMode.xlNoChange, null, null, null, null, null);
+                    oWB.SaveAs(Path.Combine(Directory.GetCurrentDirectory(), currentDay, currentTime, "ConnectivityCheck.xls"), Excel.XlFileFormat.xlWorkbookNormal, null, null, null, null, Excel.XlSaveAsAccessMode.xlNoChange, null, null, null, null, null);
                     oWB.Close(true, null, null);
                 }
                 catch (Exception ex)
                 {
                     ((Excel.Range)oSheet.Cells[line, 5]).Value2 = ex.Message;
-                    oWB.SaveAs(Directory.GetCurrentDirectory() + "\\" + currentDay + "\\" + currentTime + "\\ConnectivityCheck.xls", Excel.XlFileFormat.xlWorkbookNormal, null, null, null, null, Excel.XlSaveAsAccessMode.xlNoChange, null, null, null, null, null);
+                    oWB.SaveAs(Path.Combine(Directory.GetCurrentDirectory(), currentDay, currentTime, "ConnectivityCheck.xls"), Excel.XlFileFormat.xlWorkbookNormal, null, null, null, null, Excel.XlSaveAsAccessMode.xlNoChange, null, null, null, null, null);
                     oWB.Save();
                     oWB.Close(true, null, null);
                     oXL.Quit();
