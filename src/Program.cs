@@ -70,8 +70,8 @@ namespace ConnectivityCheck
                 // With alerts off, Excel does not stop and prompt during the saves below.
                 oXL.DisplayAlerts = false;
 
-                // The third argument opens the workbook read-only.
-                Excel.Workbook oWB  = oXL.Workbooks.Open(fileName, 0, true, 5, "", "", true, Excel.XlPlatform.xlWindows, "\t",false, false, 0, true, 1, 0);
+                // The third argument opens the workbook for writing.
+                Excel.Workbook oWB  = oXL.Workbooks.Open(fileName, 0, false, 5, "", "", true, Excel.XlPlatform.xlWindows, "\t",false, false, 0, true, 1, 0);
                 Excel.Worksheet oSheet = (Excel.Worksheet) oWB.ActiveSheet;
 
                 // This is the row counter, despite its name. Row 1 holds headers, so rows start at

@@ -58,11 +58,11 @@ namespace Microsoft.Office.Interop.Excel
         internal Workbook Last;
 
         /// <summary>
-        /// Reads the file; the further arguments, read-only among them, change nothing here.
+        /// Reads the file; of the further arguments only the second, ReadOnly, counts here.
         /// </summary>
         public Workbook Open(string Filename, params object[] arguments)
         {
-            Last = new Workbook(Filename);
+            Last = new Workbook(Filename, true.Equals(arguments[1]));
             return Last;
         }
     }
@@ -71,10 +71,12 @@ namespace Microsoft.Office.Interop.Excel
     {
         private readonly HSSFWorkbook workbook;
         private string fileName;
+        private bool readOnly;
 
-        internal Workbook(string fileName)
+        internal Workbook(string fileName, bool readOnly)
         {
             this.fileName = fileName;
+            this.readOnly = readOnly;
             using (FileStream stream = File.OpenRead(fileName))
             {
                 workbook = new HSSFWorkbook(stream);
@@ -91,6 +93,10 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public void Save()
         {
+            if (readOnly)
+            {
+                throw new IOException(fileName + " is read-only.");
+            }
             using (FileStream stream = File.Create(fileName))
             {
                 workbook.Write(stream);
@@ -100,6 +106,7 @@ namespace Microsoft.Office.Interop.Excel
         public void SaveAs(object Filename, object FileFormat, object Password, object WriteResPassword, object ReadOnlyRecommended, object CreateBackup, XlSaveAsAccessMode AccessMode, object ConflictResolution, object AddToMru, object TextCodepage, object TextVisualLayout, object Local)
         {
             fileName = (string)Filename;
+            readOnly = false;
             Save();
         }
 
