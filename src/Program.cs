@@ -74,21 +74,20 @@ namespace ConnectivityCheck
                 Excel.Workbook oWB  = oXL.Workbooks.Open(fileName, 0, false, 5, "", "", true, Excel.XlPlatform.xlWindows, "\t",false, false, 0, true, 1, 0);
                 Excel.Worksheet oSheet = (Excel.Worksheet) oWB.ActiveSheet;
 
-                // This is the row counter, despite its name. Row 1 holds headers, so rows start at
-                // 2.
-                int columnNumber = 2;
+                // Row 1 holds headers, so rows start at 2.
+                int rowNumber = 2;
                 object line = 2;
                 // This stays 2, so the loop keeps testing column 2 (the type). The first row with
                 // an empty type ends the run.
-                object nextLine = 2;
+                object typeColumn = 2;
 
                 try
                 {
-                    while (((Excel.Range)oSheet.Cells[line, nextLine]).Value2 != null)
+                    while (((Excel.Range)oSheet.Cells[line, typeColumn]).Value2 != null)
                     {
                         string id;
                         string type;
-                        string server;
+                        string target;
                         string database;
                         string decision;
 
@@ -97,7 +96,7 @@ namespace ConnectivityCheck
                         // then ends the run at that row.
                         id = ((Excel.Range)oSheet.Cells[line, 1]).Value2.ToString();
                         type = ((Excel.Range)oSheet.Cells[line, 2]).Value2.ToString();
-                        server = ((Excel.Range)oSheet.Cells[line, 3]).Value2.ToString();
+                        target = ((Excel.Range)oSheet.Cells[line, 3]).Value2.ToString();
                         decision = ((Excel.Range)oSheet.Cells[line, 6]).Value2.ToString();
 
                         // Only "Y" runs a check and only "N" writes Skipped. Any other value
@@ -108,7 +107,7 @@ namespace ConnectivityCheck
                             {
                                 case "Server":
                                     ((Excel.Range)oSheet.Cells[line, 5]).Value2 = "Checking server connection... \n";
-                                    ((Excel.Range)oSheet.Cells[line, 5]).Value2 = library.CheckServer(server);
+                                    ((Excel.Range)oSheet.Cells[line, 5]).Value2 = library.CheckServer(target);
                                     break;
                                 case "Database":
                                     // Column 4 is read only for Database rows, so other types may
@@ -120,31 +119,31 @@ namespace ConnectivityCheck
                                     // default port after a comma. For example, "db.example"
                                     // becomes "db.example,1433". Names without a dot are left as
                                     // given.
-                                    if (server.Contains("."))
+                                    if (target.Contains("."))
                                     {
-                                        if (!server.Contains(","))
+                                        if (!target.Contains(","))
                                         {
-                                            server += ",1433";
+                                            target += ",1433";
                                         }
                                     }
                                     Excel.Range cell = (Excel.Range)oSheet.Cells[line, 5];
-                                    cell.Value2 = library.CheckDbConnection("Server= " + server + "; " + "Database= " + database + ";" + "Integrated Security=SSPI;");
+                                    cell.Value2 = library.CheckDbConnection("Server= " + target + "; " + "Database= " + database + ";" + "Integrated Security=SSPI;");
                                     break;
                                 case "File":
                                     ((Excel.Range)oSheet.Cells[line, 5]).Value2 = "Checking file accessibility... \n";
-                                    ((Excel.Range)oSheet.Cells[line, 5]).Value2 = library.CheckFile(server);
+                                    ((Excel.Range)oSheet.Cells[line, 5]).Value2 = library.CheckFile(target);
                                     break;
                                 case "Directory":
                                     ((Excel.Range)oSheet.Cells[line, 5]).Value2 = "Checking directory accessibility... \n";
-                                    ((Excel.Range)oSheet.Cells[line, 5]).Value2 = library.CheckDirectory(server);
+                                    ((Excel.Range)oSheet.Cells[line, 5]).Value2 = library.CheckDirectory(target);
                                     break;
                                 case "Website":
                                     ((Excel.Range)oSheet.Cells[line, 5]).Value2 = "Checking website availability... \n";
-                                    ((Excel.Range)oSheet.Cells[line, 5]).Value2 = library.CheckWebSite(server);
+                                    ((Excel.Range)oSheet.Cells[line, 5]).Value2 = library.CheckWebSite(target);
                                     break;
                                 case "WebService":
                                     ((Excel.Range)oSheet.Cells[line, 5]).Value2 = "Checking web-service availability... \n";
-                                    ((Excel.Range)oSheet.Cells[line, 5]).Value2 = library.CheckWebService(server);
+                                    ((Excel.Range)oSheet.Cells[line, 5]).Value2 = library.CheckWebService(target);
                                     break;
                                 default:
                                     ((Excel.Range)oSheet.Cells[line, 5]).Value2 = type + " operation not implemented. \n";
@@ -160,8 +159,8 @@ namespace ConnectivityCheck
                         // run.
                         oXL.Application.ActiveWorkbook.Save();
 
-                        columnNumber++;
-                        line = columnNumber;
+                        rowNumber++;
+                        line = rowNumber;
                     }
 
                     // The copy goes into the date and time folders created above.
