@@ -60,10 +60,10 @@ namespace ConnectivityCheck
                 // Colons cannot appear in folder names, so the time uses dots. At 14:05:09 this
                 // gives "14.05.09 PM".
                 string currentTime = System.DateTime.Now.ToString("HH.mm.ss tt");
-                DirectoryInfo folder = Directory.CreateDirectory(currentDay);
+                Directory.CreateDirectory(currentDay);
                 // Both folders are relative to the current directory. They are where the
                 // time-stamped copy is saved at the end.
-                DirectoryInfo subFolder = Directory.CreateDirectory(Path.Combine(currentDay, currentTime));
+                Directory.CreateDirectory(Path.Combine(currentDay, currentTime));
 
                 Excel.Application oXL = new Excel.Application();
                 oXL.Visible = true;
@@ -95,7 +95,7 @@ namespace ConnectivityCheck
                         // empty cell in column 1, 3 or 6 makes ToString throw. The catch below
                         // then ends the run at that row.
                         id = ((Excel.Range)oSheet.Cells[line, 1]).Value2.ToString();
-                        type = ((Excel.Range)oSheet.Cells[line, 2]).Value2.ToString();
+                        type = ((Excel.Range)oSheet.Cells[line, typeColumn]).Value2.ToString();
                         target = ((Excel.Range)oSheet.Cells[line, 3]).Value2.ToString();
                         decision = ((Excel.Range)oSheet.Cells[line, 6]).Value2.ToString();
 
@@ -126,8 +126,7 @@ namespace ConnectivityCheck
                                             target += ",1433";
                                         }
                                     }
-                                    Excel.Range cell = (Excel.Range)oSheet.Cells[line, 5];
-                                    cell.Value2 = library.CheckDbConnection("Server= " + target + "; " + "Database= " + database + ";" + "Integrated Security=SSPI;");
+                                    ((Excel.Range)oSheet.Cells[line, 5]).Value2 = library.CheckDbConnection("Server= " + target + "; " + "Database= " + database + ";" + "Integrated Security=SSPI;");
                                     break;
                                 case "File":
                                     ((Excel.Range)oSheet.Cells[line, 5]).Value2 = "Checking file accessibility... \n";
